@@ -52,9 +52,7 @@ public class BaseService<T>(string endpoint, string baseUrl, string apiKey) wher
     /// <param name="lambda">Expressão lambda para filtrar os registros.</param>
     public virtual async Task<SOLLATRA.LibCore.Validate.ValidationResult?> GetAllByFilterAsync(string lambda)
     {
-        // The filter text is inserted into the query string without escaping, so characters such
-        // as &, # or spaces in the lambda change how the server parses the URL.
-        var array = $"GetAllByFilter?lambda={lambda}";
+        var array = $"GetAllByFilter?lambda={Uri.EscapeDataString(lambda)}";
         // The filter endpoints use POST with no body; the lambda travels only in the query string.
         var response = await RequestBuilderAsync(HttpMethod.Post, array);
         return JsonConvert.DeserializeObject<SOLLATRA.LibCore.Validate.ValidationResult>(response);
@@ -66,7 +64,7 @@ public class BaseService<T>(string endpoint, string baseUrl, string apiKey) wher
     /// <param name="lambda">Expressão lambda para filtrar os registros.</param>
     public virtual async Task<SOLLATRA.LibCore.Validate.ValidationResult?> GetByFilterAsync(string lambda)
     {
-        var array = $"GetByFilter?lambda={lambda}";
+        var array = $"GetByFilter?lambda={Uri.EscapeDataString(lambda)}";
         var response = await RequestBuilderAsync(HttpMethod.Post, array);
         return JsonConvert.DeserializeObject<SOLLATRA.LibCore.Validate.ValidationResult>(response);
     }

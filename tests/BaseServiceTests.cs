@@ -49,10 +49,10 @@ public class BaseServiceTests(Servidor servidor) : IClassFixture<Servidor>
     public async Task ConsultaPorFiltro()
     {
         var servico = Servico("api/Filtro");
-        await servico.CreateManyAsync([Nova("Ana"), Nova("Tom"), Nova("Bia")]);
+        await servico.CreateManyAsync([Nova("Ana"), Nova("Tom & Jerry+"), Nova("Bia")]);
 
-        var todos = await servico.GetAllByFilterAsync("p => p.Nome == \"Tom\"");
-        var um = await servico.GetByFilterAsync("x => x.Nome == \"Tom\"");
+        var todos = await servico.GetAllByFilterAsync("p => p.Nome == \"Tom & Jerry+\"");
+        var um = await servico.GetByFilterAsync("x => x.Nome == \"Tom & Jerry+\"");
 
         Assert.Equal(2, (int)Assert.Single(Lista(todos))["Id"]!);
         Assert.Equal(2, (int)Registro(um)["Id"]!);
