@@ -76,7 +76,7 @@ public class BaseServiceTests(Servidor servidor) : IClassFixture<Servidor>
         var varios = Lista(await servico.CreateManyAsync([Nova("Bia"), Nova("Caio")]));
 
         var lido = Registro(await servico.GetByIdAsync((int)criado["Id"]!));
-        Assert.Equal(new DateTime(1990, 5, 17), (DateTime)lido["Nascimento"]!);
+        Assert.Equal("1990-05-17", (string)lido["Nascimento"]!);
         Assert.False(lido.ContainsKey("Apelido"));
         Assert.Equal("Caio", (string)Registro(await servico.GetByIdAsync((int)varios[1]["Id"]!))["Nome"]!);
     }
