@@ -26,8 +26,9 @@ public static class ApiServer
             }
 
             var caminho = ctx.Request.Path.Value!.Trim('/');
-            var colecao = caminho[..Math.Max(caminho.LastIndexOf('/'), 0)];
-            var rota = caminho[(caminho.LastIndexOf('/') + 1)..];
+            var corte = caminho.LastIndexOf('/');
+            var colecao = caminho[..Math.Max(corte, 0)];
+            var rota = caminho[(corte + 1)..];
             int? id = int.TryParse(rota, out var numero) ? numero : null;
             var texto = await new StreamReader(ctx.Request.Body).ReadToEndAsync();
             var corpo = texto == "" ? null : JsonNode.Parse(texto, opcoes);
@@ -50,7 +51,7 @@ public static class ApiServer
                 JsonObject? Substituir(JsonNode? no) =>
                     registros.ContainsKey(Id(no!)) ? registros[Id(no!)] = no!.AsObject() : null;
 
-                JsonObject? Remover(int numero) => registros.Remove(numero, out var registro) ? registro : null;
+                JsonObject? Remover(int chaveRegistro) => registros.Remove(chaveRegistro, out var registro) ? registro : null;
 
                 IResult Um(JsonObject? registro, string mensagem) =>
                     registro is null ? Resposta(404, mensagem) : Resposta(200, "OK", registro);
