@@ -39,8 +39,7 @@ public class BaseService<T>(string endpoint, string baseUrl, string apiKey) wher
     /// </summary>
     public virtual async Task<SOLLATRA.LibCore.Validate.ValidationResult?> GetAllAsync()
     {
-        var array = "GetAll";
-        var response = await RequestBuilderAsync(HttpMethod.Get, array);
+        var response = await RequestBuilderAsync(HttpMethod.Get, "GetAll");
         // Deserialising returns null when the body is empty or the JSON literal null, so every
         // public method can return null even after a successful status.
         return JsonConvert.DeserializeObject<SOLLATRA.LibCore.Validate.ValidationResult>(response);
@@ -52,9 +51,8 @@ public class BaseService<T>(string endpoint, string baseUrl, string apiKey) wher
     /// <param name="lambda">Expressão lambda para filtrar os registros.</param>
     public virtual async Task<SOLLATRA.LibCore.Validate.ValidationResult?> GetAllByFilterAsync(string lambda)
     {
-        var array = $"GetAllByFilter?lambda={Uri.EscapeDataString(lambda)}";
         // The filter endpoints use POST with no body; the lambda travels only in the query string.
-        var response = await RequestBuilderAsync(HttpMethod.Post, array);
+        var response = await RequestBuilderAsync(HttpMethod.Post, $"GetAllByFilter?lambda={Uri.EscapeDataString(lambda)}");
         return JsonConvert.DeserializeObject<SOLLATRA.LibCore.Validate.ValidationResult>(response);
     }
 
@@ -64,8 +62,7 @@ public class BaseService<T>(string endpoint, string baseUrl, string apiKey) wher
     /// <param name="lambda">Expressão lambda para filtrar os registros.</param>
     public virtual async Task<SOLLATRA.LibCore.Validate.ValidationResult?> GetByFilterAsync(string lambda)
     {
-        var array = $"GetByFilter?lambda={Uri.EscapeDataString(lambda)}";
-        var response = await RequestBuilderAsync(HttpMethod.Post, array);
+        var response = await RequestBuilderAsync(HttpMethod.Post, $"GetByFilter?lambda={Uri.EscapeDataString(lambda)}");
         return JsonConvert.DeserializeObject<SOLLATRA.LibCore.Validate.ValidationResult>(response);
     }
 
@@ -76,8 +73,7 @@ public class BaseService<T>(string endpoint, string baseUrl, string apiKey) wher
     public virtual async Task<SOLLATRA.LibCore.Validate.ValidationResult?> GetByIdAsync(int id)
     {
         // The ID becomes the whole route, so GET and DELETE by ID both target Endpoint/{id}.
-        var array = $"{id}";
-        var response = await RequestBuilderAsync(HttpMethod.Get, array);
+        var response = await RequestBuilderAsync(HttpMethod.Get, $"{id}");
         return JsonConvert.DeserializeObject<SOLLATRA.LibCore.Validate.ValidationResult>(response);
     }
 
@@ -135,8 +131,7 @@ public class BaseService<T>(string endpoint, string baseUrl, string apiKey) wher
     /// <param name="id">ID do registro a ser deletado.</param>
     public virtual async Task<SOLLATRA.LibCore.Validate.ValidationResult?> DeleteAsync(int id)
     {
-        var array = $"{id}";
-        var response = await RequestBuilderAsync(HttpMethod.Delete, array);
+        var response = await RequestBuilderAsync(HttpMethod.Delete, $"{id}");
         return JsonConvert.DeserializeObject<SOLLATRA.LibCore.Validate.ValidationResult>(response);
     }
 
